@@ -78,11 +78,9 @@ namespace ConsoleApplication1
 
             foreach (string line in lines)
             {
+                lineIndx++;
                 if (!string.IsNullOrEmpty(line.Trim()))
                 {
-                    // The count skips blank lines, so the line number in error messages counts
-                    // non-blank lines only.
-                    lineIndx++;
                     //Start code not detected, not an intel hex record
                     if (line[0] != ':')
                         throw new IntelHexParseException(string.Format("Line: {0}: Line doesn't start with ':'", lineIndx));
@@ -93,7 +91,7 @@ namespace ConsoleApplication1
                     if (!byte.TryParse(recordLenHex,
                         System.Globalization.NumberStyles.HexNumber,
                         System.Globalization.CultureInfo.InvariantCulture, out recordLen))
-                        throw new IntelHexParseException(string.Format("Line: {0}: Can't parse record type ({1})", lineIndx, recordLenHex));
+                        throw new IntelHexParseException(string.Format("Line: {0}: Can't parse record length ({1})", lineIndx, recordLenHex));
                     //Bail out if record length > 16 bytes
                     if (recordLen > 0x10)
                         throw new IntelHexParseException(string.Format("Line: {0}: Over length line", lineIndx));
@@ -178,7 +176,7 @@ namespace ConsoleApplication1
                             System.Globalization.NumberStyles.HexNumber,
                             System.Globalization.CultureInfo.InvariantCulture,
                             out extendedSegmentAddress))
-                            throw new IntelHexParseException(string.Format("Line: {0}: Can't parse extended segment address ({1})", lineIndx, extendedSegmentAddress));
+                            throw new IntelHexParseException(string.Format("Line: {0}: Can't parse extended segment address ({1})", lineIndx, recordString));
 
                         IntelHexLine.ExtendedSegmentAddress = extendedSegmentAddress;
                     }
@@ -240,10 +238,9 @@ namespace ConsoleApplication1
                     }
                     else
                     {
-                        // A gap after the previous record starts a new segment at the same segment
-                        // address. A record at or below the expected address is appended to the
-                        // current run.
-                        if (line.Address > nextSegmentAddress)
+                        // Only a record at the expected address is appended to the current run. Any
+                        // other address starts a new segment at the same segment address.
+                        if (line.Address != nextSegmentAddress)
                         {
                             this._segments.Add(crntSegment);
                             crntSegment = new DataSegment();

@@ -356,8 +356,8 @@ namespace EodPgm {
         /// erased starts at 0x1000.
         /// </summary>
         private bool DoErase() {
-            var curAddress = _offset;
-            var dataErased = 0;
+            var curAddress = _offset & ~(_targetParameters.FlashEraseSize - 1);
+            var dataErased = curAddress - _offset;
             while (dataErased < _len) {
                 var eraseAddress = curAddress & ~(_targetParameters.FlashEraseSize - 1);
                 var cmd = new byte[] { CMD_ERASE }
@@ -370,8 +370,8 @@ namespace EodPgm {
                 }
 
                 // The last partial block jumps the counters to the end of the range. The count
-                // also ignores the alignment offset, so a range that starts mid-block and crosses
-                // a block boundary can leave its final block unerased.
+                // starts at the aligned block below _offset, so a range that starts mid-block and
+                // crosses a block boundary has its final block erased too.
                 if ((dataErased + _targetParameters.FlashEraseSize) > _len) {
                     dataErased = _len;
                     curAddress = _offset + _len;

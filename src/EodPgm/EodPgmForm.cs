@@ -344,8 +344,8 @@ namespace EodPgm
         {
             // HEX images are always written starting at the target's boot area offset, never at
             // the user's write offset.
-            _isp.Write(_hexToWrite, _isp.TargetParameters.FlashBootOffset, _hexToWrite.Length);
             _state = FormState.OperationInProgress;
+            _isp.Write(_hexToWrite, _isp.TargetParameters.FlashBootOffset, _hexToWrite.Length);
             prgOperation.Value = 0;
             UpdateForm();
             // Settings are saved after the operation is started, so the offsets that were actually
@@ -396,8 +396,8 @@ namespace EodPgm
                 return;
             }
 
-            _isp.Write(_binToWrite, offset, _binToWrite.Length);
             _state = FormState.OperationInProgress;
+            _isp.Write(_binToWrite, offset, _binToWrite.Length);
             prgOperation.Value = 0;
             UpdateForm();
             SaveDefaults();
