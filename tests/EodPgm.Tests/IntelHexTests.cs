@@ -22,7 +22,7 @@ namespace EodPgm.Tests
             return ":" + string.Concat(bytes.Concat(new[] { checksum }).Select(b => b.ToString("X2")));
         }
 
-        internal static string Eof = Record(1, 0);
+        internal static readonly string Eof = Record(1, 0);
 
         internal static IntelHex Process(params string[] lines)
         {
