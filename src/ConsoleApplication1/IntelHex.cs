@@ -64,6 +64,8 @@ namespace ConsoleApplication1
         /// </summary>
         public void Process(string fileName)
         {
+            this._lines.Clear();
+            this._segments.Clear();
             this.ParseFile(fileName);
             this.Collapse();
             this.Align();
@@ -96,8 +98,8 @@ namespace ConsoleApplication1
                     if (recordLen > 0x10)
                         throw new IntelHexParseException(string.Format("Line: {0}: Over length line", lineIndx));
                     //Line length
-                    if (line.Length > ((recordLen * 2) + 11))
-                        throw new IntelHexParseException(string.Format("Line: {0}: Line is longer than specified", lineIndx));
+                    if (line.Length != ((recordLen * 2) + 11))
+                        throw new IntelHexParseException(string.Format("Line: {0}: Line length doesn't match record length", lineIndx));
                     List<byte> checkSumBytes = new List<byte>();
                     //Get all the data bytes from start to checksum
                     for (int checksumInd = 1; checksumInd < (line.Length) - 2; checksumInd += 2)
@@ -238,9 +240,11 @@ namespace ConsoleApplication1
                     }
                     else
                     {
-                        // Only a record at the expected address is appended to the current run. Any
-                        // other address starts a new segment at the same segment address.
-                        if (line.Address != nextSegmentAddress)
+                        // Only a record at the expected address is appended to the current run, and
+                        // only while the run stays under 0xFFFF bytes, so that its length, even after
+                        // Align, fits the 16-bit length field. Any other record starts a new segment
+                        // at the same segment address.
+                        if (line.Address != nextSegmentAddress || crntSegment.Data.Length + line.Data.Length > 0xFFFE)
                         {
                             this._segments.Add(crntSegment);
                             crntSegment = new DataSegment();
@@ -254,12 +258,13 @@ namespace ConsoleApplication1
                         nextSegmentAddress = line.Address + line.Data.Count();
                     }
                 }
-                // Only segments that reach an EOF record or an address record are stored. Data
-                // after the last EOF is not added.
+                // Only segments that reach an EOF record or an address record are stored. Records
+                // after the first EOF are ignored.
                 if (line.Type == IntelHexRecordType.EOF)
                 {
                     this._segments.Add(crntSegment);
                     crntSegment = null;
+                    break;
                 }
             }
 
@@ -334,8 +339,7 @@ namespace ConsoleApplication1
                 writer.Write(ValidSegmentMagic);
                 writer.Write(segment.SegmentAddress);
                 writer.Write(segment.SegmentOffset);
-                // The length field is 16 bits, so segment data must stay under 65536 bytes to be
-                // recorded correctly.
+                // The length field is 16 bits; Collapse keeps segment data under 65536 bytes.
                 writer.Write((UInt16)segment.Data.Count());
                 writer.Write(segment.Data);
             }

@@ -97,11 +97,14 @@ namespace EodPgm {
                 // is sent.
                 Thread.Sleep(100);
 
-                ReadTargetParameters();
+                if (!ReadTargetParameters()) {
+                    Connected(false, "Invalid response received from target while reading parameters");
+                    return;
+                }
                 // Connected is raised here without a null check, so a handler must be attached
                 // before Connect is called.
                 Connected(true, null);
-            } catch (UnauthorizedAccessException ex) {
+            } catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException || ex is InvalidOperationException) {
                 if (Connected != null) {
                     Connected(false, ex.Message);
                 }
@@ -183,6 +186,9 @@ namespace EodPgm {
         bool ReadTargetParameters() {
             _port.Write(new byte[] { CMD_READ_PARAMS }, 0, 1);
             var params_ = SynchronousRead(24);
+            if (params_ == null) {
+                return false;
+            }
 
             _targetParameters = new TargetParameters();
             _targetParameters.ProtocolVersion = (int)BitConverter.ToUInt32(params_, 0);
@@ -283,7 +289,12 @@ namespace EodPgm {
             var dataRead = 0;
             while (dataRead < _len) {
                 var len = (_len - dataRead) > maxLen ? maxLen : (_len - dataRead);
-                Buffer.BlockCopy(SynchronousRead(len), 0, _data, dataRead, len);
+                var chunk = SynchronousRead(len);
+                if (chunk == null) {
+                    OperationResult(false, "Read failed");
+                    return;
+                }
+                Buffer.BlockCopy(chunk, 0, _data, dataRead, len);
                 dataRead += len;
                 if (OperationProgress != null) {
                     OperationProgress((100 * dataRead) / _len);
@@ -317,7 +328,12 @@ namespace EodPgm {
             var dataRead = 0;
             while (dataRead < _len) {
                 var len = (_len - dataRead) > maxLen ? maxLen : (_len - dataRead);
-                Buffer.BlockCopy(SynchronousRead(len), 0, _data, dataRead, len);
+                var chunk = SynchronousRead(len);
+                if (chunk == null) {
+                    OperationResult(false, "Read failed");
+                    return;
+                }
+                Buffer.BlockCopy(chunk, 0, _data, dataRead, len);
                 dataRead += len;
                 if (OperationProgress != null) {
                     OperationProgress((100 * dataRead) / _len);
@@ -389,7 +405,7 @@ namespace EodPgm {
 
         /// <summary>
         /// Blocks until exactly len bytes have arrived, and returns null if the port fails or is
-        /// closed. Callers pass the result straight to BitConverter or BlockCopy.
+        /// closed. Callers check for null before they pass the result to BitConverter or BlockCopy.
         /// </summary>
         private byte[] SynchronousRead(int len) {
             var buffer = new byte[len];

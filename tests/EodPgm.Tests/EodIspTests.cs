@@ -42,11 +42,15 @@ namespace EodPgm.Tests {
         }
 
         void Connect() {
+            StartConnect();
+            WaitForResult();
+        }
+
+        void StartConnect() {
             _isp = new EodIsp(_port);
             _isp.Connected += Finished;
             _isp.OperationResult += Finished;
             _isp.Connect();
-            WaitForResult();
         }
 
         void Finished(bool success, string failMessage) {
@@ -90,6 +94,16 @@ namespace EodPgm.Tests {
             Assert.Equal(0x100, parameters.FlashPageSize);
             Assert.Equal(0x40000, parameters.FlashBootOffset);
             Assert.False(parameters.BootBlockLocked);
+        }
+
+        [Fact]
+        public void Connect_PortThatDoesNotExist_FailsWithTheReason() {
+            _port = new SerialPort(Path.Combine(Path.GetTempPath(), "eodtarget-missing-" + Guid.NewGuid().ToString("N")));
+            StartConnect();
+
+            Assert.True(_done.WaitOne(Timeout), "no answer from EodIsp");
+            Assert.False(_success);
+            Assert.NotNull(_failMessage);
         }
 
         [Fact]
@@ -158,6 +172,24 @@ namespace EodPgm.Tests {
             Assert.Equal(0x20000, _isp.ReadData.Length);
             Assert.Equal(image, _isp.ReadData.Take(image.Length));
             Assert.All(_isp.ReadData.Skip(image.Length), b => Assert.Equal(0xFF, b));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReadAndLoadAndRead_PortClosedMidRead_Fail(bool loadAndRead) {
+            StartTarget();
+            _isp.OperationProgress += percent => _port.Close();
+
+            if (loadAndRead) {
+                _isp.LoadAndRead();
+            } else {
+                _isp.Read(0, 0x1000);
+            }
+
+            Assert.True(_done.WaitOne(Timeout), "no answer from EodIsp");
+            Assert.False(_success);
+            Assert.Equal("Read failed", _failMessage);
         }
 
         [Theory]

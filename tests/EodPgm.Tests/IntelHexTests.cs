@@ -82,6 +82,20 @@ namespace EodPgm.Tests
             Assert.Equal(expected, ihex.Image);
         }
 
+        [Fact]
+        public void RunOf64KiBIsSplitSoEachLengthFitsItsField()
+        {
+            var lines = new[] { Record(2, 0, 0x10, 0x00) }
+                .Concat(Enumerable.Range(0, 0x1000).Select(i => Record(0, i * 16, Bytes(i * 16, 16))))
+                .Concat(new[] { Eof });
+            var ihex = Process(lines.ToArray());
+
+            var expected = new byte[] { 0x01, 0x65, 0x00, 0x10, 0x00, 0x00, 0xF0, 0xFF }.Concat(Bytes(0, 0xFFF0))
+                .Concat(new byte[] { 0x01, 0x65, 0x00, 0x10, 0xF0, 0xFF, 0x10, 0x00 }).Concat(Bytes(0xFFF0, 16))
+                .Concat(new byte[] { 0x02, 0x65 });
+            Assert.Equal(expected, ihex.Image);
+        }
+
         [Theory]
         [InlineData("Line: 1: Incorrect checksum", ":0400000001020304F1")]
         [InlineData("Line: 1: Line doesn't start with ':'", "0400000001020304F2")]
