@@ -327,8 +327,6 @@ namespace ConsoleApplication1
             MemoryStream ms = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(ms);
 
-            int numOfSegments = this._segments.Count;
-
             foreach (DataSegment segment in this._segments)
             {
                 if ((segment.Data.Length % 2) != 0)
