@@ -42,7 +42,7 @@ namespace ConsoleApplication1
             /// The real-mode style address is segment * 16 + offset. For example, 0x1000:0x0020
             /// gives 0x10020.
             /// </summary>
-            public Int32 PhysicalAddress { get { return (int)(this.SegmentAddress << 4) + this.SegmentOffset; } }
+            public Int32 PhysicalAddress { get { return (this.SegmentAddress << 4) + this.SegmentOffset; } }
             public byte[] Data { get; set; }
         }
 
