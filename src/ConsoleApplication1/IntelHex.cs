@@ -88,8 +88,7 @@ namespace ConsoleApplication1
                         throw new IntelHexParseException(string.Format("Line: {0}: Line doesn't start with ':'", lineIndx));
                     //Record length
                     string recordLenHex = line.Substring(1, 2);
-                    // TryParse always overwrites this value.
-                    byte recordLen = 0xA0;
+                    byte recordLen;
                     if (!byte.TryParse(recordLenHex,
                         System.Globalization.NumberStyles.HexNumber,
                         System.Globalization.CultureInfo.InvariantCulture, out recordLen))
